@@ -93,12 +93,12 @@ namespace SSOnlineCS
 
                 log.Info("Genererar uppladdningsinformation.");
                 var firstYearStart = new Manad(sFirstYearStart);
-                Manad secondYearStart = new Manad(sSecondYearStart);
+                Manad secondYearStart = sSecondYearStart != 0 ? new Manad(sSecondYearStart) : null;
                 UploadInfoCreator.SkapaUploadInfo(log, licensnr, sDatabasePath, sCompanyPath, kortnamn, firstYearStart, secondYearStart);
 
                 log.Info("Paketerar databasen.");
                 Paketeraren.ZippedCompany zc = new Paketeraren.ZippedCompany(log, sCompanyPath, firstYearStart.ToString(),
-                    secondYearStart.ToString(), null, null);
+                    secondYearStart?.ToString(), null, null);
                 log.Info("Skickar data till Siffersurfaren Online.");
                 return SsoConnectorResult.licensenUppdaddad;
 
