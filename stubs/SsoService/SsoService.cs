@@ -108,6 +108,10 @@ namespace Stubs
                 {
                     rad += _taEmot(req.InputStream);
                 }
+                else
+                {
+                    status = 404;
+                }
                 if (svar == null && req.HttpMethod == "GET")
                 {
                     status = 404;
