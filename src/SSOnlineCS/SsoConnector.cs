@@ -128,9 +128,8 @@ namespace SSOnlineCS
             ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             string sCompanyPathAnsi = sDatabasePathAnsi + kortnamnAnsi + "\\";
 
-            // Konvertera kortnamnet från latin1 (code page 1252) till UTF-8 för hantering av åäö m.m.
-            byte[] latin1Bytes = System.Text.Encoding.GetEncoding(1252).GetBytes(kortnamnAnsi);
-            string kortnamnUtf8 = System.Text.Encoding.UTF8.GetString(latin1Bytes);
+            // Kortnamnet är redan en .NET-sträng; SsoApi url-kodar det som UTF-8 för hantering av åäö m.m.
+            string kortnamnUtf8 = kortnamnAnsi;
 
             try
             {

@@ -46,18 +46,20 @@ namespace SSOnline.Tests
             Assert.NotEmpty(_connector.GetErrorMessage());
         }
 
-        [Fact]
-        public void UploadSkickarForegaendeArsKonterOchSedanBaraAndradeFiler()
+        [Theory]
+        [InlineData("TEST")]
+        [InlineData("Åkeri")]
+        public void UploadSkickarForegaendeArsKonterOchSedanBaraAndradeFiler(string kortnamn)
         {
-            string db = Testhjalp.Databas();
+            string db = Testhjalp.Databas(kortnamn);
             using (var sso = new SsoService(_url, Testhjalp.NyMapp()))
             {
-                Assert.Equal(SsoConnectorResult.licensenUppdaddad, _connector.Upload(_url, "1234", db, "TEST", 2401, 2501));
+                Assert.Equal(SsoConnectorResult.licensenUppdaddad, _connector.Upload(_url, "1234", db, kortnamn, 2401, 2501));
                 Assert.Equal(new[] { "2401/KONTER.EXD", "2401/KONTERPY.EXD", "2401/RADTEXTPY.EXD", "2401/VER.EXD", "2501/KONTER.EXD", "REKAR.json", "info.json" },
                     Testhjalp.Sorterade(sso.Uppladdningar[0]));
 
-                File.WriteAllText(Path.Combine(db + "TEST\\", "2401", "VER.EXD"), "ändrad");
-                Assert.Equal(SsoConnectorResult.licensenUppdaddad, _connector.Upload(_url, "1234", db, "TEST", 2401, 2501));
+                File.WriteAllText(Path.Combine(db + kortnamn + "\\", "2401", "VER.EXD"), "ändrad");
+                Assert.Equal(SsoConnectorResult.licensenUppdaddad, _connector.Upload(_url, "1234", db, kortnamn, 2401, 2501));
                 Assert.Equal(new[] { "2401/VER.EXD", "REKAR.json", "info.json" }, Testhjalp.Sorterade(sso.Uppladdningar[1]));
             }
             Assert.Contains("Skickar data till Siffersurfaren Online.", _texter);

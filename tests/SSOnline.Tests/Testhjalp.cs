@@ -14,14 +14,14 @@ namespace SSOnline.Tests
 {
     internal static class Testhjalp
     {
-        // Företaget TEST med åren 2301 (VERIFIKATIONER_OK, dess föregående år 2201 saknas), 2401 och 2501.
+        // Företaget (TEST om inget kortnamn ges) med åren 2301 (VERIFIKATIONER_OK, dess föregående år 2201 saknas), 2401 och 2501.
         // Koden sätter ihop företagsmappen som databasmapp + kortnamn + "\\": under Mono på Linux slutar dess namn på ett bakstreck.
-        public static string Databas()
+        public static string Databas(string kortnamn = "TEST")
         {
             string db = NyMapp() + "/";
-            string foretag = db + "TEST\\";
+            string foretag = db + kortnamn + "\\";
             Directory.CreateDirectory(foretag);
-            File.WriteAllText(Path.Combine(db, "FORETAG.json"), "[{\"Kortnamn\":\"TEST\"}]");
+            File.WriteAllText(Path.Combine(db, "FORETAG.json"), "[{\"Kortnamn\":\"" + kortnamn + "\"}]");
             File.WriteAllText(Path.Combine(foretag, "REKAR.json"), "[{\"Start_man\":2301,\"Foreg_ar\":2201,\"Status\":\"VERIFIKATIONER_OK\"}," +
                 "{\"Start_man\":2401,\"Foreg_ar\":2301},{\"Start_man\":2501,\"Foreg_ar\":2401}]");
             foreach (string fil in new[] { "2301/RADTEXT.EXD", "2301/KONTER.EXD", "2401/KONTER.EXD", "2401/VER.EXD", "2501/KONTER.EXD" })
