@@ -128,9 +128,6 @@ namespace SSOnlineCS
             ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             string sCompanyPathAnsi = sDatabasePathAnsi + kortnamnAnsi + "\\";
 
-            // Kortnamnet är redan en .NET-sträng; SsoApi url-kodar det som UTF-8 för hantering av åäö m.m.
-            string kortnamnUtf8 = kortnamnAnsi;
-
             try
             {
                 Manad firstYearStart = new Manad(sFirstYearStart);
@@ -157,7 +154,7 @@ namespace SSOnlineCS
                 var (firstYearInfos, secondYearInfos) = _försökHämtaFilförändringInfosFörEttEllerTvåÅrAsync(
                     licensnr,
                      _log,
-                     kortnamnUtf8,
+                     kortnamnAnsi,
                      firstYearStart,
                      secondYearStart,
                      _client
@@ -265,7 +262,7 @@ namespace SSOnlineCS
         private static async System.Threading.Tasks.Task<(FilförändringInfos firstYearInfos, FilförändringInfos secondYearInfos)> _försökHämtaFilförändringInfosFörEttEllerTvåÅrAsync(
             string licensnr,
             ILog _log,
-            string kortnamnUtf8,
+            string kortnamn,
             Manad firstYearStart,
             Manad secondYearStart,
             SsoApi ssoapi)
@@ -277,12 +274,12 @@ namespace SSOnlineCS
             System.Threading.Tasks.Task<FilförändringInfos> task2 = null;
 
             List<System.Threading.Tasks.Task> tasks = new List<System.Threading.Tasks.Task>();
-            task1 = ssoapi.TryGetFilforandringInfos(licensnr, kortnamnUtf8, firstYearStart);
+            task1 = ssoapi.TryGetFilforandringInfos(licensnr, kortnamn, firstYearStart);
             tasks.Add(task1);
 
             if (secondYearStart != null)
             {
-                task2 = ssoapi.TryGetFilforandringInfos(licensnr, kortnamnUtf8, secondYearStart);
+                task2 = ssoapi.TryGetFilforandringInfos(licensnr, kortnamn, secondYearStart);
                 tasks.Add(task2);
             }
 

@@ -50,12 +50,12 @@ namespace SsoAPIClient
             await Post("connect/" + licensnr + "?email=" + WebUtility.UrlEncode(email));
         }
 
-        public async Task<FilförändringInfos> TryGetFilforandringInfos(string licensnr, string kortnamnUtf8, Manad yearStart)
+        public async Task<FilförändringInfos> TryGetFilforandringInfos(string licensnr, string kortnamn, Manad yearStart)
         {
             FilförändringInfos result;
             try
             {
-                result = await Get<FilförändringInfos>(String.Format("arkiverade-filers-filforandringinfos/{0}/{1}/{2}", licensnr, WebUtility.UrlEncode(kortnamnUtf8), yearStart));
+                result = await Get<FilförändringInfos>(String.Format("arkiverade-filers-filforandringinfos/{0}/{1}/{2}", licensnr, WebUtility.UrlEncode(kortnamn), yearStart));
             }
             catch (Exception)
             {
