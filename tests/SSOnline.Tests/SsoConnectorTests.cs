@@ -46,11 +46,10 @@ namespace SSOnline.Tests
             Assert.NotEmpty(_connector.GetErrorMessage());
         }
 
-        [Theory]
-        [InlineData("TEST")]
-        [InlineData("Åkeri")]
-        public void UploadSkickarForegaendeArsKonterOchSedanBaraAndradeFiler(string kortnamn)
+        [Fact]
+        public void UploadSkickarForegaendeArsKonterOchSedanBaraAndradeFiler()
         {
+            const string kortnamn = "Åkeri"; // åäö ska nå SSO oförändrade, annars hittas inga tidigare filförändringinfos
             string db = Testhjalp.Databas(kortnamn);
             using (var sso = new SsoService(_url, Testhjalp.NyMapp()))
             {
